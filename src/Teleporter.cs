@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class Teleporter : MonoBehaviour {
+
+    public GameObject Ender;
+
+    /// <summary>
+    /// Moves the body of the entering collider to Ender, stops all its motion and faces it along
+    /// Ender. Colliders without a rigidbody are ignored.
+    /// </summary>
+    void OnTriggerEnter(Collider other)
+    {
+        if (other.attachedRigidbody != null)
+        {
+            other.attachedRigidbody.transform.position = Ender.transform.position;
+            Vector3 temp = Vector3.zero;
+            other.attachedRigidbody.angularVelocity = temp;
+            other.attachedRigidbody.velocity = temp;
+            other.attachedRigidbody.transform.forward = Ender.transform.forward;
+        }
+    }
+}
