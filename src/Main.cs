@@ -1,11 +1,9 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Collections;
 using System.IO;
 using UnityEngine.Advertisements;
 using System;
-using Poly2Tri;
 
 public class Main : MonoBehaviour
 {

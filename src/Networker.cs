@@ -24,6 +24,8 @@ public class Networker : MonoBehaviour {
 	private const char ender = ':';
 
 	public static Main mMain;
+	public string LobbyAddress = "203.0.113.10";
+	public int LobbyPort = 25810;
 
 	public class PlayerPacket
 	{
@@ -1054,7 +1056,7 @@ public class Networker : MonoBehaviour {
 		{
 			if (client == null)
 			{
-				client = new UdpClient("203.0.113.10", 25810);
+				client = new UdpClient(LobbyAddress, LobbyPort);
 			}
 			// The receive thread is started before the query is sent, so the reply cannot arrive
 			// with no reader.
