@@ -1,10 +1,62 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 
-/// <summary>Test helper: runs the engine stand-in's frames.</summary>
+/// <summary>Test helper: starts the example's scene afresh and plays it through the example's commands.</summary>
 public static class Play
 {
+    public static readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests");
+
     public static void Run(float seconds)
     {
-        for (int i = 0; i < Mathf.Clamp(seconds, 0f, 600f) * 50 - 0.001f; i++) EngineLoop.Frame(0.02f);
+        for (int i = 0; i < seconds * 50 - 0.001f; i++) EngineLoop.Frame(0.02f);
+    }
+
+    public static int FreePort()
+    {
+        using (var probe = new UdpClient(0)) return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+    }
+
+    /// <summary>A fresh start, as a new process would have it; the saved data stays only when asked.</summary>
+    public static Main Start(int lobbyPort = 0, bool keepData = false)
+    {
+        EngineLoop.Reset();
+        foreach (Type t in new[] { typeof(Main), typeof(Networker), typeof(JoyStick), typeof(UIRotate) })
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            }
+            t.TypeInitializer?.Invoke(null, null);
+        }
+        if (!keepData && Directory.Exists(Data)) Directory.Delete(Data, true);
+        Main main = Scene.Build(Data, lobbyPort == 0 ? FreePort() : lobbyPort);
+        Run(0.02f);
+        return main;
+    }
+
+    public static void Do(Main main, params string[] lines)
+    {
+        foreach (string line in lines) Program.Command(main, line);
+    }
+
+    /// <summary>What the game prints (sounds, device calls, addresses) while it does something.</summary>
+    public static string Output(Action action)
+    {
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
     }
 }
