@@ -263,7 +263,7 @@ public class Networker : MonoBehaviour {
 							mMain.Respawn();
 						}
 					}
-					else if (Main.derpynation == 2 && peebsinfallout-joinPeebsinfallout <= 1 && MinigameTime > 10)
+					else if (Main.derpynation == 2 && peebsinderp-joinPeebsDerp <= 1 && MinigameTime > 10)
 					{
 						//You won!
 						mMain.EnterMessageServer("You won First place 10,000$");
@@ -408,6 +408,7 @@ public class Networker : MonoBehaviour {
 
 			//Character
 			int characterID = scanner.nextInt();
+			int chatNumber = scanner.nextInt();
 			// characterID is clamped into the Characters range, so an out-of-range value selects
 			// the last or first prefab instead of throwing.
 			characterID = characterID > mMain.Characters.Length - 1 ? mMain.Characters.Length - 1: characterID;
@@ -425,7 +426,6 @@ public class Networker : MonoBehaviour {
 			{
 				color2 = -1;
 			}
-			int chatNumber = scanner.nextInt();
 			PlayerPacket p = null;
 			//is this a new player or is this player in the list. if its new add them
 			if (!PlayerList.TryGetValue(playerID, out p))

@@ -15,6 +15,18 @@ public static class Play
         for (int i = 0; i < seconds * 50 - 0.001f; i++) EngineLoop.Frame(0.02f);
     }
 
+    /// <summary>Plays in real time until the condition holds, doing each step between frames; false after the time runs out.</summary>
+    public static bool Until(Func<bool> condition, float seconds = 5, Action step = null)
+    {
+        for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
+        {
+            step?.Invoke();
+            Run(0.02f);
+            if (condition()) return true;
+        }
+        return false;
+    }
+
     public static int FreePort()
     {
         using (var probe = new UdpClient(0)) return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
