@@ -265,19 +265,22 @@ public class Main : MonoBehaviour
         {
             Transform mTransform = (Transform)Instantiate(Vehicles[VehicleID]);
             mCar = mTransform.gameObject.GetComponent<Vehicle>();
-            if (mCar.mCar.Colors == 1 && PermaColor1 != -1)
+            if (mCar.mCar != null)
             {
-                mCar.mCar.mRenderer.material.color = mColors[PermaColor1];
-            }
-            else if (mCar.mCar.Colors == 2)
-            {
-                if (PermaColor1 != -1)
+                if (mCar.mCar.Colors == 1 && PermaColor1 != -1)
                 {
                     mCar.mCar.mRenderer.material.color = mColors[PermaColor1];
                 }
-                if (PermaColor2 != -1)
+                else if (mCar.mCar.Colors == 2)
                 {
-                    mCar.mCar.mRenderer.material.SetColor("_sColor", mColors[PermaColor2]);
+                    if (PermaColor1 != -1)
+                    {
+                        mCar.mCar.mRenderer.material.color = mColors[PermaColor1];
+                    }
+                    if (PermaColor2 != -1)
+                    {
+                        mCar.mCar.mRenderer.material.SetColor("_sColor", mColors[PermaColor2]);
+                    }
                 }
             }
             mTransform.position = mPlayer.transform.position;

@@ -10,9 +10,20 @@ public static class Play
 {
     public static readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests");
 
+    /// <summary>Runs frames for the given game time; an exception that the engine printed fails the test.</summary>
     public static void Run(float seconds)
     {
-        for (int i = 0; i < seconds * 50 - 0.001f; i++) EngineLoop.Frame(0.02f);
+        Checked(() =>
+        {
+            for (int i = 0; i < seconds * 50 - 0.001f; i++) EngineLoop.Frame(0.02f);
+        });
+    }
+
+    static void Checked(Action action)
+    {
+        string printed = Output(action);
+        Console.Write(printed);
+        Xunit.Assert.DoesNotContain("Exception", printed);
     }
 
     /// <summary>Plays in real time until the condition holds, doing each step between frames; false after the time runs out.</summary>
@@ -52,7 +63,7 @@ public static class Play
 
     public static void Do(Main main, params string[] lines)
     {
-        foreach (string line in lines) Program.Command(main, line);
+        foreach (string line in lines) Checked(() => Program.Command(main, line));
     }
 
     /// <summary>What the game prints (sounds, device calls, addresses) while it does something.</summary>
