@@ -7,17 +7,9 @@ using Xunit;
 
 public class GameTests
 {
-    static Main Offline()
-    {
-        Main main = Play.Start();
-        Play.Do(main, "OnOffline");
-        Play.Run(0.1f);
-        return main;
-    }
-
     static Main Buy(int category, int item)
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         main.AddMoney(100000);
         Play.Do(main, "OpenShop", "OnShopCategory " + category, "OnShopNext " + item, "OnShopBuy");
         Play.Run(0.1f);
@@ -35,7 +27,7 @@ public class GameTests
     [Fact]
     public void MoneyCountsUpIsSavedAndGrowsWithoutIncome()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Run(4);
         Play.Do(main, "AddMoney 500");
         Play.Run(1);
@@ -52,7 +44,7 @@ public class GameTests
     [Fact]
     public void ChatShowsFilteredMessagesAndRunsItsCommands()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Do(main, "EnterChat", "type hello mom: fine");
         Play.Run(0.02f);
         Assert.EndsWith(Main.PlayerName + ": </color>hello  fine", main.ChatBox.text);
@@ -91,7 +83,7 @@ public class GameTests
     [Fact]
     public void ShopWalksThroughItsCategoriesWithinRangesAndPaintsTheShownCar()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Do(main, "OpenShop");
         Assert.True(main.ShopMenu.activeSelf && !main.GameInterface.activeSelf);
         Assert.Equal("Price: 1000", main.ShopPrice.text);
@@ -126,7 +118,7 @@ public class GameTests
     [Fact]
     public void BuyingTakesThePriceAndHandsOverTheVehicleOrWeapon()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Do(main, "OpenShop", "OnShopNext 2", "OnColorSelect 1", "OnColorPick 1", "OnColorSelect 2", "OnColorPick 2", "OnShopBuy");
         Play.Run(0.02f);
         Assert.Equal(8000, Main.Money);
@@ -152,7 +144,7 @@ public class GameTests
     [Fact]
     public void RewardedVideoPaysOnlyWhenAnAdIsReadyAndFinished()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Do(main, "OpenShop", "OnShopRewarded");
         Assert.False(main.RewardButton.activeSelf);
         Assert.Equal(10000, Main.Money);
@@ -253,7 +245,7 @@ public class GameTests
     [Fact]
     public void SniperScopesAimsWithTheStickAndShootsOnceTopplingAFalloutTarget()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Do(main, "EnterChat", "type /runsniper");
         Play.Run(0.1f);
         Play.Do(main, "Scope");
@@ -279,7 +271,7 @@ public class GameTests
     [Fact]
     public void RemoteShotsHurtAfterTheSpawnGraceAndAKillRespawnsTwoSecondsLater()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Vector3 at = Main.mPlayer.transform.position - new Vector3(0, 0, 3);
         Remote("", 0, at, 0, true);
         Play.Run(1);
@@ -302,7 +294,7 @@ public class GameTests
     [Fact]
     public void EscapeBacksOutOfScopeShopSettingsAndTheGameThenQuits()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Play.Do(main, "EnterChat", "type /runsniper");
         Play.Run(0.02f);
         Play.Do(main, "Scope", "key Escape");
@@ -345,7 +337,7 @@ public class GameTests
     [Fact]
     public void HighDetailForcesTheFinestLevelEverySecondAndLowDoesNot()
     {
-        Main main = Offline();
+        Main main = Play.Offline();
         Assert.Equal("High", main.LODONTEXT.text);
         Play.Run(1.1f);
         Assert.Equal(0, Main.mPlayer.la.forcedLOD);

@@ -61,6 +61,15 @@ public static class Play
         return main;
     }
 
+    /// <summary>A fresh start played offline, the player just spawned.</summary>
+    public static Main Offline()
+    {
+        Main main = Start();
+        Do(main, "OnOffline");
+        Run(0.1f);
+        return main;
+    }
+
     public static void Do(Main main, params string[] lines)
     {
         foreach (string line in lines) Checked(() => Program.Command(main, line));

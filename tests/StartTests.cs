@@ -7,9 +7,7 @@ public class StartTests
     [Fact]
     public void OfflinePlaySpawnsThePlayerFollowedByTheCameraWithTheFirstStartBonus()
     {
-        Main main = Play.Start();
-        Play.Do(main, "OnOffline");
-        Play.Run(0.1f);
+        Main main = Play.Offline();
         Vector3 feet = Main.mPlayer.transform.position;
         Assert.Contains(main.SpawnPoints, p => Vector3.Distance(new Vector3(p.position.x, 0, p.position.z), new Vector3(feet.x, 0, feet.z)) < 0.01f);
         Assert.True(main.GameInterface.activeSelf && !main.Menu.activeSelf);
@@ -23,9 +21,8 @@ public class StartTests
     [Fact]
     public void WalkingFollowsTheCameraJumpingLandsAndFallingOutRespawns()
     {
-        Main main = Play.Start();
-        Play.Do(main, "OnOffline");
-        Play.Run(0.5f);
+        Main main = Play.Offline();
+        Play.Run(0.4f);
         Vector3 from = Main.mPlayer.transform.position;
         Vector3 look = main.transform.forward;
         Play.Do(main, "joy 0 1");

@@ -18,7 +18,7 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
     }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
     public static class Input
     {
@@ -88,7 +88,7 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width = 1280, height = 720;
+        public static int height = 720;
     }
 
     public static class Debug
@@ -102,17 +102,12 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool isPlaying;
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1) { Console.WriteLine("Sound: " + clip); }
 
-        public void Play()
-        {
-            isPlaying = true;
-            Console.WriteLine("Sound: " + clip);
-        }
+        public void Play() { Console.WriteLine("Sound: " + clip); }
 
-        public void Stop() { isPlaying = false; }
+        public void Stop() { }
     }
 
     public class Camera : Behaviour { }
@@ -154,7 +149,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public Material sharedMaterial = new Material();
+        Material shared = new Material();
         [NonSerialized] bool ownMaterial;
 
         /// <summary>Like the engine, the first use gives this renderer a copy of its own.</summary>
@@ -162,9 +157,9 @@ namespace UnityEngine
         {
             get
             {
-                if (!ownMaterial) sharedMaterial = new Material(sharedMaterial);
+                if (!ownMaterial) shared = new Material(shared);
                 ownMaterial = true;
-                return sharedMaterial;
+                return shared;
             }
         }
     }
@@ -285,7 +280,7 @@ namespace UnityEngine
 
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
 
-    public enum AvatarIKHint { LeftKnee, RightKnee, LeftElbow, RightElbow }
+    public enum AvatarIKHint { LeftKnee, RightKnee }
 
     public struct AnimatorStateInfo
     {
