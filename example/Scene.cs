@@ -44,34 +44,34 @@ public static class Scene
     {
         Transform canvas = Panel("Canvas", null, true).transform;
         main.Menu = Panel("Menu", canvas, true);
-        main.bane = Label("PlayerName", main.Menu);
+        main.bane = Label("bane", main.Menu);
         main.ServerList = Panel("ServerList", main.Menu.transform, true);
         main.Server = Panel("Server", main.ServerList.transform, true);
         main.RecServer = Label("RecServer", main.Server);
         main.PlayerCount = Label("PlayerCount", main.Server);
         main.Ping = Label("Ping", main.Server);
         main.AllPlayers = Label("AllPlayers", main.ServerList);
-        main.serverCounter = Label("ServerCounter", main.ServerList);
+        main.serverCounter = Label("serverCounter", main.ServerList);
         main.Servers = new GameObject[4];
         main.Servers[0] = main.Server;
         for (int i = 1; i < main.Servers.Length; i++)
         {
-            main.Servers[i] = Panel("ServerRow" + i, main.ServerList.transform, false);
+            main.Servers[i] = Panel("Servers" + i, main.ServerList.transform, false);
             Label("Count", main.Servers[i]);
             Label("Ping", main.Servers[i]);
         }
-        main.Dis = Panel("Disconnected", main.Menu.transform, false);
-        Label("DisconnectedText", main.Dis).text = "Can't reach the server list";
+        main.Dis = Panel("Dis", main.Menu.transform, false);
+        Label("DisText", main.Dis).text = "Can't reach the server list";
 
         main.InputWindow = Panel("InputWindow", canvas, false);
-        main.Field = Panel("NameField", main.InputWindow.transform, true, typeof(InputField)).GetComponent<InputField>();
+        main.Field = Panel("Field", main.InputWindow.transform, true, typeof(InputField)).GetComponent<InputField>();
 
         main.Settings = Panel("Settings", canvas, false);
-        main.GraphicsOn = Label("AntiAliasing", main.Settings);
-        main.ShadowOn = Label("Shadows", main.Settings);
-        main.LODONTEXT = Label("Detail", main.Settings);
-        main.Vis = Panel("VisSlider", main.Settings.transform, true, typeof(Slider)).GetComponent<Slider>();
-        main.Shadow = Panel("ShadowSlider", main.Settings.transform, true, typeof(Slider)).GetComponent<Slider>();
+        main.GraphicsOn = Label("GraphicsOn", main.Settings);
+        main.ShadowOn = Label("ShadowOn", main.Settings);
+        main.LODONTEXT = Label("LODONTEXT", main.Settings);
+        main.Vis = Panel("Vis", main.Settings.transform, true, typeof(Slider)).GetComponent<Slider>();
+        main.Shadow = Panel("Shadow", main.Settings.transform, true, typeof(Slider)).GetComponent<Slider>();
 
         main.Choose = Panel("Choose", canvas, false);
 
@@ -80,10 +80,10 @@ public static class Scene
         main.FootControlls = Panel("FootControlls", game, true);
         main.CarControlls = Panel("CarControlls", game, false);
         main.PlaneControlls = Panel("PlaneControlls", game, false);
-        main.slider = Panel("Throttle", main.PlaneControlls.transform, true, typeof(Slider)).GetComponent<Slider>();
+        main.slider = Panel("slider", main.PlaneControlls.transform, true, typeof(Slider)).GetComponent<Slider>();
         main.slider.value = 0.279f;
-        main.JoyBack = Panel("JoyStick", game, true);
-        main.Shop = Panel("ShopButton", game, true);
+        main.JoyBack = Panel("JoyBack", game, true);
+        main.Shop = Panel("Shop", game, true);
         main.ScopeButton = Panel("ScopeButton", main.FootControlls.transform, false);
         main.FireScopeButton = Panel("FireScopeButton", game, false);
         main.EnterVehicleButton = Panel("EnterVehicleButton", game, false);
@@ -94,10 +94,10 @@ public static class Scene
         main.ShopMenu = Panel("ShopMenu", canvas, false);
         main.ShopPrice = Label("ShopPrice", main.ShopMenu);
         main.RewardButton = Panel("RewardButton", main.ShopMenu.transform, false);
-        main.mColor11 = Panel("Color1Button", main.ShopMenu.transform, false);
-        main.mColor22 = Panel("Color2Button", main.ShopMenu.transform, false);
+        main.mColor11 = Panel("mColor11", main.ShopMenu.transform, false);
+        main.mColor22 = Panel("mColor22", main.ShopMenu.transform, false);
         main.ColorPicker = Panel("ColorPicker", main.ShopMenu.transform, false);
-        main.FirstColor = Panel("Color", main.ColorPicker.transform, true, typeof(Button), typeof(Image));
+        main.FirstColor = Panel("FirstColor", main.ColorPicker.transform, true, typeof(Button), typeof(Image));
         main.FirstColor.GetComponent<Image>().color = main.mColors[0];
         main.FirstColor.GetComponent<Button>().onClick.AddListener(() => main.OnColorPick(0));
         main.Moneys = new[] { Label("Money", main.GameInterface), Label("ShopMoney", main.ShopMenu) };
