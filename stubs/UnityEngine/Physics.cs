@@ -100,7 +100,9 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             List<Collider> colliders = Colliders();
-            List<Collider> ground = colliders.Where(c => !c.isTrigger && c.attachedRigidbody == null).ToList();
+            // Each collider's body, found once a step: the parent chain is walked for every pair otherwise.
+            var bodyOf = colliders.ToDictionary(c => c, c => c.attachedRigidbody);
+            List<Collider> ground = colliders.Where(c => !c.isTrigger && bodyOf[c] == null).ToList();
             foreach (Rigidbody body in EngineLoop.LiveObjects().SelectMany(o => o.components).OfType<Rigidbody>().ToList())
             {
                 if (!body.isKinematic && body != null)
@@ -112,7 +114,7 @@ namespace UnityEngine
                     float turn = body.angularVelocity.magnitude;
                     if (turn > 0) body.transform.rotation = Quaternion.AngleAxis(turn * dt * Mathf.Rad2Deg, body.angularVelocity) * body.transform.rotation;
                     // A body whose collider sank into the upper half of a solid collider is set back onto its top.
-                    foreach (Collider own in colliders.Where(c => !c.isTrigger && c.attachedRigidbody == body))
+                    foreach (Collider own in colliders.Where(c => !c.isTrigger && bodyOf[c] == body))
                     {
                         foreach (Collider floor in ground)
                         {
@@ -130,7 +132,7 @@ namespace UnityEngine
             var now = new HashSet<KeyValuePair<Collider, Collider>>();
             foreach (Collider trigger in colliders.Where(c => c.isTrigger))
             {
-                foreach (Collider other in colliders.Where(c => c.attachedRigidbody != null && c.attachedRigidbody != trigger.attachedRigidbody))
+                foreach (Collider other in colliders.Where(c => bodyOf[c] != null && bodyOf[c] != bodyOf[trigger]))
                 {
                     var pair = new KeyValuePair<Collider, Collider>(trigger, other);
                     if (!Overlap(trigger, other)) continue;
