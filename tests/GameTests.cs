@@ -108,7 +108,7 @@ public class GameTests
         Assert.Equal(main.mColors[4], main.ShopCar.mRenderer.material.GetColor("_sColor"));
         Assert.False(main.ColorPicker.activeSelf);
         Play.Run(0.1f);
-        Assert.True(main.ShopCar.transform.localEulerAnglesY() > 1);
+        Assert.True(main.ShopCar.transform.localRotation.eulerAngles.y > 1);
 
         Play.Do(main, "CloseShop");
         Play.Run(0.02f);
@@ -355,9 +355,4 @@ public class GameTests
         string printed = Play.Output(() => Play.Do(main, "OnCheckPoint", "CarSwitched", "OnNamePress"));
         Assert.Equal(new[] { "Sound: CheckPoint", "Sound: CarSwitch", "Sound: Button" }, printed.Trim().Split('\n').Select(l => l.Trim()));
     }
-}
-
-static class TransformAngles
-{
-    public static float localEulerAnglesY(this Transform t) { return t.localRotation.eulerAngles.y; }
 }
