@@ -61,10 +61,11 @@ public static class Play
         return main;
     }
 
-    /// <summary>A fresh start played offline, the player just spawned.</summary>
+    /// <summary>A fresh start played offline once the lobby check has given up, as the README plays it; the player just spawned.</summary>
     public static Main Offline()
     {
         Main main = Start();
+        Run(0.6f);
         Do(main, "OnOffline");
         Run(0.1f);
         return main;
