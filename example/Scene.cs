@@ -241,9 +241,7 @@ public static class Scene
 
     static Transform Point(string name, float x, float y, float z)
     {
-        Transform point = new GameObject(name).transform;
-        point.position = new Vector3(x, y, z);
-        return point;
+        return Child(null, name, x, y, z);
     }
 
     static GameObject Solid(string name, Vector3 center, Vector3 size)
