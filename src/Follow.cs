@@ -2,13 +2,15 @@ using UnityEngine;
 
 /// <summary>
 /// Keeps the camera behind and above its target, looking at it, at the distance set for the kind
-/// of target: a character, a car, a bike or one of the planes.
+/// of target: a character, a car, a bike or one of the planes. The camera's heading swings round
+/// to the target's gradually, so a player steered relative to the camera can turn.
 /// </summary>
 public class Follow : MonoBehaviour
 {
     public Transform Target;
     float Distance = 3f;
     float Height = 1.5f;
+    float Damping = 1f;
 
     public void Retarget(Transform newTarget)
     {
@@ -46,9 +48,9 @@ public class Follow : MonoBehaviour
         {
             return;
         }
-        Vector3 back = Target.forward;
-        back.y = 0;
-        transform.position = Target.position - back.normalized * Distance + Vector3.up * Height;
+        float heading = Mathf.LerpAngle(transform.eulerAngles.y, Target.eulerAngles.y, Damping * Time.deltaTime);
+        Vector3 back = Quaternion.Euler(new Vector3(0, heading, 0)) * Vector3.forward;
+        transform.position = Target.position - back * Distance + Vector3.up * Height;
         transform.forward = Target.position - transform.position;
     }
 }

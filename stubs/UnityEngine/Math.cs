@@ -199,6 +199,8 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp(t, 0f, 1f); }
+        // Goes the shorter way round, taking angles in degrees.
+        public static float LerpAngle(float a, float b, float t) { return Lerp(a, a + (((b - a) % 360 + 540) % 360 - 180), t); }
         public static float Abs(float value) { return Math.Abs(value); }
     }
 
