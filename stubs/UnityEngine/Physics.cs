@@ -1,5 +1,6 @@
 // Stand-in for the engine: plain physics. Colliders are world-aligned boxes at their object (rotation and scale
-// ignored); bodies fall, take forces and drag, and rest on the top of solid colliders that have no body.
+// ignored); bodies fall, take forces and drag, and rest on the top of solid colliders that have no body, where
+// friction slows them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +85,7 @@ namespace UnityEngine
     public static class Physics
     {
         static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
+        const float friction = 0.6f;
         static HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
         static List<Collider> Colliders()
@@ -114,6 +116,7 @@ namespace UnityEngine
                     float turn = body.angularVelocity.magnitude;
                     if (turn > 0) body.transform.rotation = Quaternion.AngleAxis(turn * dt * Mathf.Rad2Deg, body.angularVelocity) * body.transform.rotation;
                     // A body whose collider sank into the upper half of a solid collider is set back onto its top.
+                    bool rests = false;
                     foreach (Collider own in colliders.Where(c => !c.isTrigger && bodyOf[c] == body))
                     {
                         foreach (Collider floor in ground)
@@ -123,8 +126,16 @@ namespace UnityEngine
                             {
                                 body.transform.position += new Vector3(0, fmax.y - min.y, 0);
                                 if (body.velocity.y < 0) body.velocity = new Vector3(body.velocity.x, 0, body.velocity.z);
+                                rests = true;
                             }
                         }
+                    }
+                    // A resting body's horizontal speed falls by the default friction, 0.6, times gravity, down to 0.
+                    float slide = new Vector3(body.velocity.x, 0, body.velocity.z).magnitude;
+                    if (rests && slide > 0)
+                    {
+                        float keep = Math.Max(0, 1 - friction * -gravity.y * dt / slide);
+                        body.velocity = new Vector3(body.velocity.x * keep, body.velocity.y, body.velocity.z * keep);
                     }
                 }
                 body.force = body.torque = Vector3.zero;
