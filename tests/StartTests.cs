@@ -31,6 +31,17 @@ public class StartTests
         Vector3 walked = Main.mPlayer.transform.position - from;
         Assert.InRange(walked.magnitude, 0.8f, 1.1f);
         Assert.True(Vector3.Angle(walked, new Vector3(look.x, 0, look.z)) < 5);
+        Play.Run(1);
+        from = Main.mPlayer.transform.position;
+        Play.Run(1);
+        Assert.True(Vector3.Distance(from, Main.mPlayer.transform.position) < 0.01f);
+
+        // The camera swings round behind the player gradually, so a push to the side walks it aside.
+        Vector3 right = Main.mPlayer.transform.right;
+        Play.Do(main, "joy 1 0");
+        Play.Run(1);
+        Play.Do(main, "joy 0 0");
+        Assert.True(Vector3.Dot(Main.mPlayer.transform.position - from, right) > 0.5f);
 
         float ground = Main.mPlayer.transform.position.y;
         Play.Do(main, "Jump");
