@@ -119,9 +119,10 @@ public static class Scene
         main.Snow = new GameObject("Snow");
         main.Snow.SetActive(false);
 
-        // The Fallout arena: 16 pieces with their tops just above 110, and spawns over the last pieces of the list.
+        // The Fallout arena: 16 pieces, its children, with their tops just above 110, and spawns over the last pieces of the list.
         main.mFallout = new GameObject("FalloutArena", typeof(RealFallout)).GetComponent<RealFallout>();
         main.mFallout.FalloutPieces = Enumerable.Range(0, 16).Select(i => Solid("FalloutPiece" + i, new Vector3(200 + 4 * (i % 4), 110, 200 + 4 * (i / 4)), new Vector3(4, 1, 4))).ToArray();
+        foreach (GameObject piece in main.mFallout.FalloutPieces) piece.transform.parent = main.mFallout.transform;
         main.FalloutSpawns = new[] { Point("FalloutSpawn1", 204, 112, 212), Point("FalloutSpawn2", 208, 112, 212), Point("FalloutSpawn3", 212, 112, 212) };
 
         // The Derpy platform stands over nothing, beyond the ground's edge.
