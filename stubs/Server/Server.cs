@@ -131,7 +131,8 @@ public class GameServer
                 foreach (var to in clients)
                 {
                     var update = new StringBuilder("Update\n" + sequence);
-                    foreach (Client other in clients.Values.Where(o => o != to.Value && o.record != null))
+                    // A player's record is relayed only while that player has been heard from within the last second.
+                    foreach (Client other in clients.Values.Where(o => o != to.Value && o.record != null && (DateTime.UtcNow - o.lastSeen).TotalSeconds <= 1))
                     {
                         float dx = other.x - to.Value.x, dy = other.y - to.Value.y, dz = other.z - to.Value.z;
                         if (dx * dx + dy * dy + dz * dz <= to.Value.view2)
