@@ -34,15 +34,16 @@ public static class Program
         double last = 0, resumeAt = 0;
         while (!Application.quitRequested)
         {
-            string line;
-            while (clock.Elapsed.TotalSeconds >= resumeAt && lines.TryDequeue(out line))
-            {
-                resumeAt = clock.Elapsed.TotalSeconds + Command(main, line);
-            }
             double now = clock.Elapsed.TotalSeconds;
             EngineLoop.Frame((float)(now - last));
             last = now;
             Thread.Sleep(20);
+            // At most one line a frame, and none before the first frame has started the scene.
+            string line;
+            if (clock.Elapsed.TotalSeconds >= resumeAt && lines.TryDequeue(out line))
+            {
+                resumeAt = clock.Elapsed.TotalSeconds + Command(main, line);
+            }
         }
         EngineLoop.Reset();
     }
@@ -88,7 +89,9 @@ public static class Program
                 Input.ReleaseKey((KeyCode)Enum.Parse(typeof(KeyCode), rest));
                 return 0;
         }
-        MethodInfo method = typeof(Main).GetMethod(words[0], BindingFlags.Public | BindingFlags.Instance);
+        // A word that names no method, or more than one, is not a command.
+        MethodInfo[] named = typeof(Main).GetMember(words[0], BindingFlags.Public | BindingFlags.Instance).OfType<MethodInfo>().ToArray();
+        MethodInfo method = named.Length == 1 ? named[0] : null;
         if (method == null)
         {
             Console.WriteLine("Unknown command: " + words[0]);
