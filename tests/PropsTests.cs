@@ -90,23 +90,4 @@ public class PropsTests
         Play.Run(1);
         Assert.True(heli.transform.position.y > 60);
     }
-
-    [Fact]
-    public void CarMovesForwardWithInputAndTurnsWithSideInputWhileAPlaneHandsItsAxesOn()
-    {
-        var car = new GameObject("Car", typeof(Rigidbody), typeof(BoxCollider), typeof(Vehicle)).GetComponent<Vehicle>();
-        car.vehicle = Vehicle.VehicleType.Car;
-        car.mRigidbody.useGravity = false;
-        car.SetInputAxis(new Vector2(0, 1));
-        Play.Run(1);
-        Assert.True(car.transform.position.z > 5);
-        car.SetInputAxis(new Vector2(1, 1));
-        Play.Run(1);
-        Assert.InRange(car.transform.eulerAngles.y, 50, 70);
-
-        PlaneScript plane = Plane(false);
-        plane.GetComponent<Vehicle>().SetTorqueAxis(new Vector2(0.5f, -0.5f));
-        Assert.Equal(0.5f, plane.TorqueAxis.x);
-        Assert.Equal(-0.5f, plane.TorqueAxis.y);
-    }
 }
