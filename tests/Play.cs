@@ -71,6 +71,13 @@ public static class Play
         return main;
     }
 
+    /// <summary>Whether the player stands over one of the spawn points, whatever its height.</summary>
+    public static bool OverASpawnPoint(Main main)
+    {
+        Vector3 feet = Main.mPlayer.transform.position;
+        return Array.Exists(main.SpawnPoints, p => Vector3.Distance(new Vector3(p.position.x, 0, p.position.z), new Vector3(feet.x, 0, feet.z)) < 0.01f);
+    }
+
     public static void Do(Main main, params string[] lines)
     {
         foreach (string line in lines) Checked(() => Program.Command(main, line));

@@ -9,7 +9,7 @@ public class StartTests
     {
         Main main = Play.Offline();
         Vector3 feet = Main.mPlayer.transform.position;
-        Assert.Contains(main.SpawnPoints, p => Vector3.Distance(new Vector3(p.position.x, 0, p.position.z), new Vector3(feet.x, 0, feet.z)) < 0.01f);
+        Assert.True(Play.OverASpawnPoint(main));
         Assert.True(main.GameInterface.activeSelf && !main.Menu.activeSelf);
         Assert.InRange(Vector3.Distance(main.transform.position, feet), 3, 3.5f);
         Assert.True(Vector3.Angle(main.transform.forward, feet - main.transform.position) < 1);
