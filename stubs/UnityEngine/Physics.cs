@@ -1,6 +1,6 @@
 // Stand-in for the engine: plain physics. Colliders are world-aligned boxes at their object (rotation and scale
-// ignored); bodies fall, take forces and drag, and rest on the top of solid colliders that have no body, where
-// friction slows them.
+// ignored); bodies fall, take forces and drag, and rest on the top of solid colliders that have no body while the
+// middle of their own collider, in x and z, is over that top, where friction slows them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,14 +115,16 @@ namespace UnityEngine
                     body.transform.position += body.velocity * dt;
                     float turn = body.angularVelocity.magnitude;
                     if (turn > 0) body.transform.rotation = Quaternion.AngleAxis(turn * dt * Mathf.Rad2Deg, body.angularVelocity) * body.transform.rotation;
-                    // A body whose collider sank into the upper half of a solid collider is set back onto its top.
+                    // A body whose collider sank into the upper half of a solid collider, with its middle in x and z over
+                    // that collider's top, is set back onto the top; past an edge it slides off.
                     bool rests = false;
                     foreach (Collider own in colliders.Where(c => !c.isTrigger && bodyOf[c] == body))
                     {
                         foreach (Collider floor in ground)
                         {
                             Vector3 min = own.Min, max = own.Max, fmin = floor.Min, fmax = floor.Max;
-                            if (min.x < fmax.x && fmin.x < max.x && min.z < fmax.z && fmin.z < max.z && min.y < fmax.y && min.y >= (fmin.y + fmax.y) / 2)
+                            Vector3 middle = (min + max) / 2;
+                            if (fmin.x <= middle.x && middle.x <= fmax.x && fmin.z <= middle.z && middle.z <= fmax.z && min.y < fmax.y && min.y >= (fmin.y + fmax.y) / 2)
                             {
                                 body.transform.position += new Vector3(0, fmax.y - min.y, 0);
                                 if (body.velocity.y < 0) body.velocity = new Vector3(body.velocity.x, 0, body.velocity.z);
