@@ -50,8 +50,13 @@ public class StartTests
         Play.Run(1);
         Assert.Equal(ground, Main.mPlayer.transform.position.y, 2);
 
-        Main.mPlayer.transform.position = new Vector3(100, -1, 100);
-        Play.Run(0.1f);
+        // Walked off the Fallout floor's near edge, the player falls out of the world and comes back at a spawn point.
+        Play.Do(main, "JoinFallout");
+        Play.Run(4);
+        Play.Do(main, "joy 0 1");
+        Play.Run(3);
+        Play.Do(main, "joy 0 0");
+        Play.Run(5);
         Assert.Contains(main.SpawnPoints, p => Vector3.Distance(p.position, Main.mPlayer.transform.position) < 0.2f);
     }
 
