@@ -14,7 +14,7 @@ public static class Scene
         Application.persistentDataPath = dataFolder;
         new GameObject("Sun", typeof(Light));
         // The ground's top is a little above 0, where a player or vehicle counts as fallen out of the world.
-        Solid("Ground", new Vector3(0, -0.9f, 0), new Vector3(400, 2, 400));
+        Solid("Ground", new Vector3(0, -0.8f, 0), new Vector3(400, 2, 400));
         Transform[] spawns = { Point("Spawn1", 0, 0.1f, 0), Point("Spawn2", 6, 0.1f, 4), Point("Spawn3", -6, 0.1f, 4) };
 
         var camera = new GameObject("Camera", typeof(Camera), typeof(AudioSource), typeof(Follow), typeof(Networker), typeof(Main));
@@ -187,9 +187,10 @@ public static class Scene
     static Transform Character(string name, Transform impact)
     {
         var go = GameObject.Prefab(name, typeof(Animator), typeof(Rigidbody), typeof(CapsuleCollider), typeof(AudioSource), typeof(LODGroup), typeof(Player));
-        // The capsule's bottom is a little above the feet, so that the feet stand in the ground.
+        // The capsule's bottom is more than the ground check's 0.1 above the feet, so that the feet stand in the ground
+        // and the check finds the ground, not the player.
         CapsuleCollider capsule = go.GetComponent<CapsuleCollider>();
-        capsule.center = new Vector3(0, 0.55f, 0);
+        capsule.center = new Vector3(0, 0.65f, 0);
         capsule.radius = 0.3f;
         capsule.height = 1;
         Player player = go.GetComponent<Player>();

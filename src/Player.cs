@@ -16,7 +16,7 @@ public class Player : MonoBehaviour
     public Vector3 Dir = new Vector3();
     public float Speed = 1f;
 
-    public static float DistToGround = -0.1f;
+    public static float DistToGround = 0.1f;
     public bool Grounded = true;
 
     public Vector2 InputAxis = new Vector2();

@@ -43,6 +43,8 @@ public class StartTests
         Play.Do(main, "joy 0 0");
         Assert.True(Vector3.Dot(Main.mPlayer.transform.position - from, right) > 0.5f);
 
+        // A jump from standing: just after the jump's lift the ground check still finds the ground, where walking sets the speed.
+        Play.Run(0.02f);
         float ground = Main.mPlayer.transform.position.y;
         Play.Do(main, "Jump");
         Play.Run(0.2f);

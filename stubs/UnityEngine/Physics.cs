@@ -204,15 +204,16 @@ namespace UnityEngine
             return hit.collider != null;
         }
 
+        /// <summary>Whether a solid collider lies within the radius of the point, borders included; a negative radius finds nothing.</summary>
         public static bool CheckSphere(Vector3 position, float radius)
         {
-            float r = Math.Max(radius, 0);
+            if (radius < 0) return false;
             foreach (Collider c in Colliders().Where(c => !c.isTrigger))
             {
                 Vector3 min = c.Min, max = c.Max;
                 var gap = new Vector3(Math.Max(Math.Max(min.x - position.x, position.x - max.x), 0),
                     Math.Max(Math.Max(min.y - position.y, position.y - max.y), 0), Math.Max(Math.Max(min.z - position.z, position.z - max.z), 0));
-                if (gap.sqrMagnitude <= r * r) return true;
+                if (gap.sqrMagnitude <= radius * radius) return true;
             }
             return false;
         }
