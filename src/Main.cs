@@ -458,6 +458,7 @@ public class Main : MonoBehaviour
                     Destroy(mCar.gameObject);
                 }
                 Networker.Connected = false;
+                derpynation = 0;
                 mFollow.enabled = false;
                 GameInterface.SetActive(false);
                 Menu.SetActive(true);

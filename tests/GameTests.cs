@@ -303,7 +303,7 @@ public class GameTests
         Play.Do(main, "OpenShop", "key Escape");
         Play.Run(0.02f);
         Assert.True(!main.ShopMenu.activeSelf && main.GameInterface.activeSelf);
-        Play.Do(main, "key Escape");
+        Play.Do(main, "JoinFallout", "key Escape");
         Play.Run(0.1f);
         Assert.True(main.Menu.activeSelf && !main.GameInterface.activeSelf && Main.mPlayer == null && !Networker.Connected);
         Play.Do(main, "OnSettings", "key Escape");
@@ -314,6 +314,11 @@ public class GameTests
         Play.Run(0.02f);
         Assert.True(Application.quitRequested);
         Application.quitRequested = false;
+
+        // The Fallout round left with the game is over: playing again wins nothing.
+        Play.Do(main, "OnOffline");
+        Play.Run(0.1f);
+        Assert.DoesNotContain("You won", main.ChatBox.text);
     }
 
     [Fact]
