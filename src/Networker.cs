@@ -1103,6 +1103,12 @@ public class Networker : MonoBehaviour {
 		catch (System.Exception err)
 		{
 			lastMessage = "" + err.GetHashCode();
+			// A socket error, such as a refused or reset connection, ends the reader, so the game is
+			// told it is disconnected. Closing the client or aborting the thread on purpose is not one.
+			if (err is SocketException && ((SocketException)err).SocketErrorCode != SocketError.Interrupted)
+			{
+				Disconnected = true;
+			}
 		}
 	}
 

@@ -65,7 +65,8 @@ public static class Play
     public static Main Offline()
     {
         Main main = Start();
-        Run(0.6f);
+        // In real time, as the lobby's refusals come in on the socket's own thread.
+        Until(() => Time.time > 0.6f);
         Do(main, "OnOffline");
         Run(0.1f);
         return main;
