@@ -5,6 +5,7 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Globalization;
 
 public class Networker : MonoBehaviour {
 	
@@ -66,28 +67,28 @@ public class Networker : MonoBehaviour {
 
 		public Vector3 nextVector3()
 		{
-			Vector3 vec = new Vector3(float.Parse(Data[e]), float.Parse(Data[e + 1]), float.Parse(Data[e + 2]));
+			Vector3 vec = new Vector3(float.Parse(Data[e], CultureInfo.InvariantCulture), float.Parse(Data[e + 1], CultureInfo.InvariantCulture), float.Parse(Data[e + 2], CultureInfo.InvariantCulture));
 			e += 3;
 			return vec;
 		}
 
 		public Vector2 nextVector2()
 		{
-			Vector2 vec = new Vector2(float.Parse(Data[e]), float.Parse(Data[e + 1]));
+			Vector2 vec = new Vector2(float.Parse(Data[e], CultureInfo.InvariantCulture), float.Parse(Data[e + 1], CultureInfo.InvariantCulture));
 			e += 2;
 			return vec;
 		}
 
 		public int nextInt()
 		{
-			int vec = int.Parse(Data[e]);
+			int vec = int.Parse(Data[e], CultureInfo.InvariantCulture);
 			e++;
 			return vec;
 		}
 
 		public float nextFloat()
 		{
-			float vec = float.Parse(Data[e]);
+			float vec = float.Parse(Data[e], CultureInfo.InvariantCulture);
 			e++;
 			return vec;
 		}
@@ -753,6 +754,10 @@ public class Networker : MonoBehaviour {
 	int lastTimea;
 	public void postUpdate()
 	{
+		// Numbers are written in the invariant culture, in which every player reads them, whatever
+		// the device's language.
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 		MessageNumber ++;
 		StringBuilder sb = new StringBuilder();
 		// Header lines are the tag, the player ID, the message number, the position (one line per
@@ -983,6 +988,7 @@ public class Networker : MonoBehaviour {
 		sb.Append(Main.derpynation);
 
 		string message = sb.ToString();
+		Thread.CurrentThread.CurrentCulture = culture;
 		byte[] sendBytes = Encoding.UTF8.GetBytes(message);
 		client.Send(sendBytes, sendBytes.Length);
 	}
