@@ -76,6 +76,7 @@ public class PropsTests
         Play.Run(1);
         Assert.True(Vector3.Dot(body.velocity, plane.transform.forward) > 20);
         Assert.Equal(plane.maxLift, plane.UpLift);
+        Assert.False(plane.Grounded);
         float speed = body.velocity.magnitude;
         plane.GetComponent<Vehicle>().SetInputAxis(new Vector2(0, -1));
         Play.Run(0.5f);
