@@ -24,6 +24,9 @@ public class Rotor : MonoBehaviour
     {
         Home = transform.rotation;
         Offset = Quaternion.Euler(Offsete);
+        // Switching the object off ends a hold's coroutine, so the swing starts afresh here.
+        Going = true;
+        lastStill = Time.time;
     }
     void OnDisable()
     {

@@ -35,6 +35,14 @@ public class PropsTests
         Assert.InRange(rotor.transform.eulerAngles.y, 85, 90);
         Play.Run(1.2f);
         Assert.InRange(rotor.transform.eulerAngles.y, 0, 3);
+
+        // Switched off while it holds at its offset again, it is back home and swings afresh once switched on.
+        Play.Run(1.7f);
+        rotor.gameObject.SetActive(false);
+        Play.Run(0.1f);
+        rotor.gameObject.SetActive(true);
+        Play.Run(0.5f);
+        Assert.InRange(rotor.transform.eulerAngles.y, 40, 50);
     }
 
     [Fact]
