@@ -177,7 +177,9 @@ public class Networker : MonoBehaviour {
 		} 
 		// Only the head of the queue is ever read and removed, and i counts up while Count
 		// shrinks. A single frame therefore handles only part of the messages queued at its start;
-		// the rest wait for later frames.
+		// the rest wait for later frames. The receive thread adds to the list under its lock, so the
+		// list is read under the same lock.
+		lock (lastMessages)
 		for (int i = 0; i < lastMessages.Count; i++)
 		{
 			try
@@ -1100,9 +1102,11 @@ public class Networker : MonoBehaviour {
 				  string text = Encoding.UTF8.GetString(data);
 
 				  // This runs on the receive thread while Update reads and removes entries on the
-				  // main thread. The list is shared with no lock, so any change to how it is
-				  // consumed must keep that in mind.
-				  lastMessages.Add(text);
+				  // main thread, so both take the list's lock.
+				  lock (lastMessages)
+				  {
+					  lastMessages.Add(text);
+				  }
 				  hasMessage = true;
 			 }
 		}
