@@ -112,14 +112,14 @@ public class Main : MonoBehaviour
             StopFire();
         }
         mFallout.gameObject.SetActive(true);
-        int mRand = UnityEngine.Random.Range(0, FalloutSpawns.Length - 1);
+        int mRand = UnityEngine.Random.Range(0, FalloutSpawns.Length);
         mPlayer.transform.position = FalloutSpawns[mRand].transform.position;
         mPlayer.transform.forward = FalloutSpawns[mRand].transform.forward;
     }
 
     public void JoinDerpy(int Spawn)
     {
-        Spawn = UnityEngine.Random.Range(0, DerpySpawns.Length - 1);
+        Spawn = UnityEngine.Random.Range(0, DerpySpawns.Length);
 
         if (Spawn > DerpySpawns.Length - 1)
         {
@@ -959,7 +959,7 @@ public class Main : MonoBehaviour
             if (mCar.transform.position.y < 0)
             {
                 mPlayer.transform.parent = null;
-                Destroy(mCar);
+                Destroy(mCar.gameObject);
             }
         }
         inCar = false;
@@ -1421,7 +1421,7 @@ public class Main : MonoBehaviour
         WeaponHolder.gameObject.SetActive(false);
         if (ShopCategory == 0)
         {
-            if (Money > ShopCarsPrice[ShopItem])
+            if (Money >= ShopCarsPrice[ShopItem])
             {
                 mPlayer.transform.parent = null;
                 Vector3 CurrentPosition = new Vector3();
@@ -1475,7 +1475,7 @@ public class Main : MonoBehaviour
         }
         else if (ShopCategory == 1)
         {
-            if (Money > ShopBikesPrice[ShopItem])
+            if (Money >= ShopBikesPrice[ShopItem])
             {
                 mPlayer.transform.parent = null;
                 Vector3 CurrentPosition = new Vector3();
@@ -1510,7 +1510,7 @@ public class Main : MonoBehaviour
         }
         else if (ShopCategory == 2)
         {
-            if (Money > ShopPlanesPrice[ShopItem])
+            if (Money >= ShopPlanesPrice[ShopItem])
             {
                 mPlayer.transform.parent = null;
                 Vector3 CurrentPosition = new Vector3();
@@ -1546,7 +1546,7 @@ public class Main : MonoBehaviour
         }
         else if (ShopCategory == 3)
         {
-            if (Money > ShopWeaponsPrice[ShopItem])
+            if (Money >= ShopWeaponsPrice[ShopItem])
             {
                 DecreaseMoney(ShopWeaponsPrice[ShopItem]);
                 mPlayer.SetWeapon((Transform)Instantiate(Weapons[ShopItem]), ShopItem);
