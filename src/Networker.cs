@@ -527,7 +527,7 @@ public class Networker : MonoBehaviour {
 						p.vname.mMesh.text = p.Name;
 					}
 					else{
-						p.pname.mName = p.Name;
+						p.vname.mName = p.Name;
 					}
 				}
 
@@ -598,7 +598,7 @@ public class Networker : MonoBehaviour {
 						p.vname.mMesh.text = p.Name + "'s Vehicle";
 					}
 					else{
-						p.pname.mName = p.Name + "'s Vehicle";
+						p.vname.mName = p.Name + "'s Vehicle";
 					}
 					if (p.pname.mMesh != null){
 						p.pname.mMesh.text = p.Name;
