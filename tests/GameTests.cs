@@ -304,7 +304,7 @@ public class GameTests
         Play.Run(0.02f);
         Assert.True(!main.ShopMenu.activeSelf && main.GameInterface.activeSelf);
         Play.Do(main, "JoinFallout", "key Escape");
-        Play.Run(0.1f);
+        Play.RealTime(0.3f);
         Assert.True(main.Menu.activeSelf && !main.GameInterface.activeSelf && Main.mPlayer == null && !Networker.Connected);
         Play.Do(main, "OnSettings", "key Escape");
         Play.Run(0.02f);

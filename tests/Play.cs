@@ -38,6 +38,13 @@ public static class Play
         return false;
     }
 
+    /// <summary>Plays in real time for the given game time, so that what comes in on the game's socket meanwhile is handled.</summary>
+    public static void RealTime(float seconds)
+    {
+        float end = Time.time + seconds;
+        Until(() => Time.time >= end, seconds + 5);
+    }
+
     public static int FreePort()
     {
         using (var probe = new UdpClient(0)) return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -65,8 +72,7 @@ public static class Play
     public static Main Offline()
     {
         Main main = Start();
-        // In real time, as the lobby's refusals come in on the socket's own thread.
-        Until(() => Time.time > 0.6f);
+        RealTime(0.6f);
         Do(main, "OnOffline");
         Run(0.1f);
         return main;
