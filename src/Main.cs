@@ -153,7 +153,7 @@ public class Main : MonoBehaviour
     {
         for (int i = 1; i < mColors.Length; i++)
         {
-            GameObject tempObject = Instantiate(FirstColor) as GameObject;
+            GameObject tempObject = Instantiate(FirstColor);
             tempObject.transform.SetParent(FirstColor.transform.parent, false);
 
             RectTransform firstPos = FirstColor.GetComponent<RectTransform>();
@@ -263,7 +263,7 @@ public class Main : MonoBehaviour
         }
         else if (mCar == null)
         {
-            Transform mTransform = (Transform)Instantiate(Vehicles[VehicleID]);
+            Transform mTransform = Instantiate(Vehicles[VehicleID]);
             mCar = mTransform.gameObject.GetComponent<Vehicle>();
             if (mCar.mCar != null)
             {
@@ -487,7 +487,7 @@ public class Main : MonoBehaviour
                 {
                     EnterVehicle();
                 }
-                mPlayer.SetWeapon((Transform)Instantiate(Weapons[1]), 1);
+                mPlayer.SetWeapon(Instantiate(Weapons[1]), 1);
                 mPlayer.hasWeapon = true;
                 mPlayer.transform.position = DeathrunOP.transform.position;
                 mPlayer.transform.forward = DeathrunOP.transform.forward;
@@ -669,7 +669,7 @@ public class Main : MonoBehaviour
 
     public static void Hit(int Damage)
     {
-        if ((GodMode))
+        if (GodMode)
         {
             return;
         }
@@ -697,7 +697,7 @@ public class Main : MonoBehaviour
         transform.forward = SpawnCam.transform.forward;
         Menu.SetActive(false);
         Choose.SetActive(true);
-        Transform mPTransform = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation) as Transform;
+        Transform mPTransform = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation);
         if (mPlayer != null)
         {
             Destroy(mPlayer.gameObject);
@@ -711,7 +711,7 @@ public class Main : MonoBehaviour
         CharacterID += Dir;
         CharacterID = Mathf.Clamp(CharacterID, 0, Characters.Length - 1);
         Destroy(mPlayer.gameObject);
-        Transform mPTransform = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation) as Transform;
+        Transform mPTransform = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation);
         mPlayer = mPTransform.gameObject.GetComponent<Player>();
     }
 
@@ -909,7 +909,7 @@ public class Main : MonoBehaviour
         GameInterface.SetActive(true);
         Menu.SetActive(false);
         int rand = UnityEngine.Random.Range(0, SpawnPoints.Length);
-        Transform mPTransform = Instantiate(Characters[CharacterID], SpawnPoints[rand].position, SpawnPoints[rand].rotation) as Transform;
+        Transform mPTransform = Instantiate(Characters[CharacterID], SpawnPoints[rand].position, SpawnPoints[rand].rotation);
         mFollow.Retarget(mPTransform);
         mFollow.enabled = true;
         mPlayer = mPTransform.gameObject.GetComponent<Player>();
@@ -1549,7 +1549,7 @@ public class Main : MonoBehaviour
             if (Money >= ShopWeaponsPrice[ShopItem])
             {
                 DecreaseMoney(ShopWeaponsPrice[ShopItem]);
-                mPlayer.SetWeapon((Transform)Instantiate(Weapons[ShopItem]), ShopItem);
+                mPlayer.SetWeapon(Instantiate(Weapons[ShopItem]), ShopItem);
                 mPlayer.hasWeapon = true;
                 CloseShop();
             }

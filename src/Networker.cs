@@ -441,7 +441,7 @@ public class Networker : MonoBehaviour {
 			if (p.player == null)
 			{
 				//Make them
-				Transform newPlayer = (Transform)Instantiate(mMain.Characters[characterID]);
+				Transform newPlayer = Instantiate(mMain.Characters[characterID]);
 				p.Name = mName;
 				p.player = newPlayer.gameObject.GetComponent<Player>();
 				p.pname = newPlayer.gameObject.AddComponent<Name>();
@@ -477,7 +477,7 @@ public class Networker : MonoBehaviour {
 						GameObject.Destroy(p.vehicle.gameObject);
 					}
 					p.VehicleID = VehicleID;
-					Transform newCar = (Transform)Instantiate(mMain.Vehicles[VehicleID]);
+					Transform newCar = Instantiate(mMain.Vehicles[VehicleID]);
 					p.vehicle = newCar.gameObject.GetComponent<Vehicle>();
 					// Interpolation and continuous collision are turned off on remote vehicles.
 					// Their transforms are set directly from each packet rather than simulated.
@@ -645,7 +645,7 @@ public class Networker : MonoBehaviour {
 		
 				if (p.player.hasWeapon && p.player.Weapon == null && IsIndexIn(mMain.Weapons, p.player.WeaponID))
 				{
-					p.player.SetWeapon((Transform)Instantiate(mMain.Weapons[p.player.WeaponID]), p.player.WeaponID);
+					p.player.SetWeapon(Instantiate(mMain.Weapons[p.player.WeaponID]), p.player.WeaponID);
 				}
 
 				p.player.transform.position = scanner.nextVector3();
@@ -670,7 +670,7 @@ public class Networker : MonoBehaviour {
 				}
 				if (VehicleID2 != -1)
 				{
-					if (p.vehicle == null || p.VehicleID != (VehicleID2))
+					if (p.vehicle == null || p.VehicleID != VehicleID2)
 					{
 						if (p.VehicleID != VehicleID && p.vehicle !=null)
 						{//Player is in the wrong vehicle. Destroy vehicle
@@ -679,7 +679,7 @@ public class Networker : MonoBehaviour {
 							GameObject.Destroy(p.vehicle.gameObject);
 						}
 						p.VehicleID = VehicleID2;
-						Transform newCar = (Transform)Instantiate(mMain.Vehicles[VehicleID2]);
+						Transform newCar = Instantiate(mMain.Vehicles[VehicleID2]);
 						p.vehicle = newCar.gameObject.GetComponent<Vehicle>();
 						p.vehicle.mRigidbody.interpolation = RigidbodyInterpolation.None;
 						p.vehicle.mRigidbody.collisionDetectionMode = CollisionDetectionMode.Discrete;

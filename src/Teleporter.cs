@@ -13,9 +13,8 @@ public class Teleporter : MonoBehaviour {
         if (other.attachedRigidbody != null)
         {
             other.attachedRigidbody.transform.position = Ender.transform.position;
-            Vector3 temp = Vector3.zero;
-            other.attachedRigidbody.angularVelocity = temp;
-            other.attachedRigidbody.velocity = temp;
+            other.attachedRigidbody.angularVelocity = Vector3.zero;
+            other.attachedRigidbody.velocity = Vector3.zero;
             other.attachedRigidbody.transform.forward = Ender.transform.forward;
         }
     }
