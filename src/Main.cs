@@ -631,7 +631,7 @@ public class Main : MonoBehaviour
 
             mPlayer.Riding = true;
 
-            if (mCar.vehicle == 0)
+            if (mCar.vehicle == Vehicle.VehicleType.Plane)
             {
                 mCar.SetTorqueAxis(JoyStick.InputAxis);
                 isGrounded = true;
@@ -793,7 +793,7 @@ public class Main : MonoBehaviour
             FootControlls.SetActive(false);
             mPlayer.gameObject.SetActive(false);
 
-            if (mCar.vehicle != 0)
+            if (mCar.vehicle != Vehicle.VehicleType.Plane)
             {
                 JoyBack.SetActive(false);
                 PlaneControlls.SetActive(false);
@@ -822,7 +822,7 @@ public class Main : MonoBehaviour
             {
                 mFollow.SetForCar();
             }
-            if (mCar.vehicle == 0)
+            if (mCar.vehicle == Vehicle.VehicleType.Plane)
             {
                 mFollow.SetForPlane(PGPlane);
             }
