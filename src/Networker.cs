@@ -57,53 +57,53 @@ public class Networker : MonoBehaviour {
 	private float lastDt;
 
 	/// <summary>
-	/// The scanner reads fields in sequence from Data. Index e advances by the number of fields
+	/// The scanner reads fields in sequence from Data. The index advances by the number of fields
 	/// read, and setData resets it to 0.
 	/// </summary>
 	public class customScanner
 	{
 		public string[] Data;
-		public int e;
+		public int index;
 
 		public Vector3 nextVector3()
 		{
-			Vector3 vec = new Vector3(float.Parse(Data[e], CultureInfo.InvariantCulture), float.Parse(Data[e + 1], CultureInfo.InvariantCulture), float.Parse(Data[e + 2], CultureInfo.InvariantCulture));
-			e += 3;
+			Vector3 vec = new Vector3(float.Parse(Data[index], CultureInfo.InvariantCulture), float.Parse(Data[index + 1], CultureInfo.InvariantCulture), float.Parse(Data[index + 2], CultureInfo.InvariantCulture));
+			index += 3;
 			return vec;
 		}
 
 		public Vector2 nextVector2()
 		{
-			Vector2 vec = new Vector2(float.Parse(Data[e], CultureInfo.InvariantCulture), float.Parse(Data[e + 1], CultureInfo.InvariantCulture));
-			e += 2;
+			Vector2 vec = new Vector2(float.Parse(Data[index], CultureInfo.InvariantCulture), float.Parse(Data[index + 1], CultureInfo.InvariantCulture));
+			index += 2;
 			return vec;
 		}
 
 		public int nextInt()
 		{
-			int vec = int.Parse(Data[e], CultureInfo.InvariantCulture);
-			e++;
-			return vec;
+			int value = int.Parse(Data[index], CultureInfo.InvariantCulture);
+			index++;
+			return value;
 		}
 
 		public float nextFloat()
 		{
-			float vec = float.Parse(Data[e], CultureInfo.InvariantCulture);
-			e++;
-			return vec;
+			float value = float.Parse(Data[index], CultureInfo.InvariantCulture);
+			index++;
+			return value;
 		}
 
 		public string nextString()
 		{
-			string val = Data[e];
-			e++;
+			string val = Data[index];
+			index++;
 			return val;
 		}
 
 		public void setData(string[] v)
 		{
 			Data = v;
-			e = 0;
+			index = 0;
 		}
 	}
 
@@ -217,12 +217,12 @@ public class Networker : MonoBehaviour {
 					peebsinfallout = int.Parse(splitMessage[1]);
 					peebsinderp = int.Parse(splitMessage[2]);
 					int MinigameTime = int.Parse(splitMessage[3]);
-					string[] thisNumber = splitMessage[4].Split(':');
+					string[] numbers = splitMessage[4].Split(':');
 
 					// MinigameTime counts up toward 300, so nextMiniGames is the time remaining.
 					// For example, a value of 120 leaves 180.
 					Main.nextMiniGames = (300- MinigameTime);
-					int trueNumber = int.Parse(thisNumber[0]);
+					int derpySpawn = int.Parse(numbers[0]);
 					// Under 5 means a round has just started. A derpynation of -1 or -2 marks
 					// which minigame the player queued for.
 					if (MinigameTime < 5)//The MiniGame has started
@@ -233,7 +233,7 @@ public class Networker : MonoBehaviour {
 						}
 						else if(Main.derpynation == -2)
 						{
-							mMain.JoinDerpy(trueNumber);
+							mMain.JoinDerpy(derpySpawn);
 						}
 					}
 					else if (MinigameTime > 250)
@@ -242,19 +242,19 @@ public class Networker : MonoBehaviour {
 						joinPeebsDerp = peebsinderp;
 					}
 
-					int number1 = int.Parse(thisNumber[1]);
-					int number2 = int.Parse(thisNumber[2]);
-					int number3 = int.Parse(thisNumber[3]);
+					int number1 = int.Parse(numbers[1]);
+					int number2 = int.Parse(numbers[2]);
+					int number3 = int.Parse(numbers[3]);
 					// The three wiggle indices are acted on only when all of them differ from the
 					// last set, so a repeated packet does not wiggle twice.
-					if (Main.derpynation == 1 && number1 != p11 && number2 != p22 && number3 != p33) 
+					if (Main.derpynation == 1 && number1 != lastWiggle1 && number2 != lastWiggle2 && number3 != lastWiggle3) 
 					{
 						mMain.mFallout.wiggle(number1);
 						mMain.mFallout.wiggle(number2);
 						mMain.mFallout.wiggle(number3);
-						p11 = number1;
-						p22 = number2;
-						p33 = number3;
+						lastWiggle1 = number1;
+						lastWiggle2 = number2;
+						lastWiggle3 = number3;
 						// A player wins when at most one participant is left compared with the
 						// baseline, and only after the first 10 seconds of the round.
 						if (peebsinfallout-joinPeebsinfallout <= 1 && MinigameTime > 10)
@@ -330,23 +330,23 @@ public class Networker : MonoBehaviour {
 					// The three passes track the fullest server under 100, the fullest overall,
 					// and the emptiest. The emptiest starts at 200, so a server needs fewer than
 					// 200 players to be picked that way.
-					for (int strie = 0; strie < mServers.Length; strie++)
+					for (int serverIndex = 0; serverIndex < mServers.Length; serverIndex++)
 					{
-						int value = int.Parse(mServers[strie].Size);
+						int value = int.Parse(mServers[serverIndex].Size);
 						if (value > count2)
 						{
 							count2 = value;
-							index2 = strie;
+							index2 = serverIndex;
 						}
 						if (value < 100 && value > count1)
 						{
-							index1 = strie;
+							index1 = serverIndex;
 							count1 = value;
 						}
 						if (value < lowest)
 						{
 							lowest = value;
-							index3 = strie;
+							index3 = serverIndex;
 						}
 					}
 
@@ -1126,8 +1126,8 @@ public class Networker : MonoBehaviour {
 	public static int peebsinfallout = 0;
 	public static int joinPeebsDerp = 0;
 	public static int joinPeebsinfallout = 0;
-	int p11 = -1;
-	int p22 = -1;
-	int p33 = -1;
+	int lastWiggle1 = -1;
+	int lastWiggle2 = -1;
+	int lastWiggle3 = -1;
 	static Dictionary<string, int> bp;
 }
