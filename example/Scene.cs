@@ -197,7 +197,7 @@ public static class Scene
         player.animator = go.GetComponent<Animator>();
         player.mRigidbody = go.GetComponent<Rigidbody>();
         player.audioSource = go.GetComponent<AudioSource>();
-        player.la = go.GetComponent<LODGroup>();
+        player.lodGroup = go.GetComponent<LODGroup>();
         player.WeaponHolder = new[] { Child(go.transform, "RifleHolder", 0.2f, 0.4f, 0.2f), Child(go.transform, "SniperHolder", 0.2f, 0.4f, 0.2f) };
         player.Hit = impact;
         player.aHit = Clip("Hit");

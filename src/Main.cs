@@ -156,11 +156,11 @@ public class Main : MonoBehaviour
             GameObject tempObject = Instantiate(FirstColor);
             tempObject.transform.SetParent(FirstColor.transform.parent, false);
 
-            RectTransform firstPos = FirstColor.GetComponent<RectTransform>();
-            RectTransform closonep = tempObject.GetComponent<RectTransform>();
+            RectTransform firstRect = FirstColor.GetComponent<RectTransform>();
+            RectTransform cloneRect = tempObject.GetComponent<RectTransform>();
 
-            closonep.position = new Vector3(firstPos.position.x, firstPos.position.y - 0.13f * i * Screen.height, firstPos.position.z);
-            closonep.localScale = firstPos.localScale;
+            cloneRect.position = new Vector3(firstRect.position.x, firstRect.position.y - 0.13f * i * Screen.height, firstRect.position.z);
+            cloneRect.localScale = firstRect.localScale;
 
             Button mButton = tempObject.GetComponent<Button>();
             Image mImage = tempObject.GetComponent<Image>();
@@ -241,7 +241,7 @@ public class Main : MonoBehaviour
     private float timer;
     private float MoneyFake;
     private bool CountingMoney;
-    private int PGPlane;
+    private int PlaneID;
     private static bool GodMode;
 
     public void OnChat()
@@ -824,7 +824,7 @@ public class Main : MonoBehaviour
             }
             if (mCar.vehicle == Vehicle.VehicleType.Plane)
             {
-                mFollow.SetForPlane(PGPlane);
+                mFollow.SetForPlane(PlaneID);
             }
             if (mCar.vehicle == Vehicle.VehicleType.Bike)
             {
@@ -1522,7 +1522,7 @@ public class Main : MonoBehaviour
                     Destroy(mCar.gameObject);
                 }
                 VehicleID = ShopItem;
-                PGPlane = ShopItem;
+                PlaneID = ShopItem;
                 DecreaseMoney(ShopPlanesPrice[ShopItem]);
                 Transform mTransform = Instantiate(Vehicles[ShopItem + 15]);
                 VehicleID = ShopItem + 15;

@@ -65,7 +65,7 @@ public class Player : MonoBehaviour
         animator = GetComponent<Animator>();
         mRigidbody = GetComponent<Rigidbody>();
         audioSource = GetComponent<AudioSource>();
-        la = GetComponent<LODGroup>();
+        lodGroup = GetComponent<LODGroup>();
         // When LODON is 0, the highest-detail LOD is forced every second, starting after 1 s.
         if (Main.LODON == 0)
         {
@@ -74,13 +74,13 @@ public class Player : MonoBehaviour
     }
     public void ForceIT()
     {
-        la.ForceLOD(0);
+        lodGroup.ForceLOD(0);
     }
     void Update()
     {
     }
 
-    public LODGroup la;
+    public LODGroup lodGroup;
 
     public void SetWeapon(Transform lWeapon, int lWeaponID)
     {

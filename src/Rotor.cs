@@ -46,11 +46,11 @@ public class Rotor : MonoBehaviour
         {
             // Going blocks starting another coroutine during the hold.
             Going = false;
-            StartCoroutine(Goinge());
+            StartCoroutine(SwapAfterStay());
         }
     }
 
-    IEnumerator Goinge()
+    IEnumerator SwapAfterStay()
     {
         yield return new WaitForSeconds(StayTime);
         Going = true;

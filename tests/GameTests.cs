@@ -345,12 +345,12 @@ public class GameTests
         Main main = Play.Offline();
         Assert.Equal("High", main.LODONTEXT.text);
         Play.Run(1.1f);
-        Assert.Equal(0, Main.mPlayer.la.forcedLOD);
+        Assert.Equal(0, Main.mPlayer.lodGroup.forcedLOD);
 
         main = Play.Start();
         Play.Do(main, "GOnVis", "OnOffline");
         Play.Run(2);
-        Assert.Equal(-1, Main.mPlayer.la.forcedLOD);
+        Assert.Equal(-1, Main.mPlayer.lodGroup.forcedLOD);
     }
 
     [Fact]
